@@ -8,6 +8,7 @@ using System.Windows.Input;
 using PrileDex.Components;
 using PrileDex.Entity;
 using PrileDex.Views;
+using Serilog;
 using log = Serilog.Log;
 using WinForms = System.Windows.Forms;
 
