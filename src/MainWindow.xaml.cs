@@ -119,7 +119,15 @@ namespace PrileDex
              
             try
             {
-                this.webview.Source = defaultURL;
+                // 重试时地址未变,给Source赋同一值不会导航,需直接重新导航
+                if (this.defaultURL.Equals(this.webview.Source))
+                {
+                    this.webview.CoreWebView2.Navigate(this.defaultURL.AbsoluteUri);
+                }
+                else
+                {
+                    this.webview.Source = defaultURL;
+                }
                 this.isLoadDefaultUrl = true;
             }
             catch (Exception e)
