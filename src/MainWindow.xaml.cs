@@ -174,11 +174,10 @@ namespace PrileDex
         /// </summary> 
         private void Webview_NavigationCompleted(object sender, Microsoft.Web.WebView2.Core.CoreWebView2NavigationCompletedEventArgs e)
         {
-            var status = e.IsSuccess ? "Success" : "Fail";
             try
             {
                 // 反馈状态
-                if (status == "Success")
+                if (e.IsSuccess)
                 {
                     this.webview.Visibility = Visibility.Visible;
                     this.loadProcess.Visibility = Visibility.Hidden;
@@ -190,7 +189,7 @@ namespace PrileDex
                 this.webview.Visibility = Visibility.Hidden;
                 this.errorMask.Visibility = Visibility.Visible;
             
-                if (isLoadDefaultUrl &&  status == "Fail")
+                if (isLoadDefaultUrl && !e.IsSuccess)
                 {
                     MessageBox.Show("网络异常，请检查网络环境是否通畅");
                 }         
