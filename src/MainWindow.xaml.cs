@@ -268,9 +268,9 @@ namespace PrileDex
         /// <param name="e"></param>
         private void Webview_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == (Key.F5) ||
-                e.Key == (Key.F7) ||
-                e.Key == (Key.F12))
+            if (e.Key == Key.F5 ||
+                e.Key == Key.F7 ||
+                e.Key == Key.F12)
             {
                 e.Handled = true;
             }
